@@ -7,6 +7,14 @@ namespace Autodesk.Revit.ApplicationServices
     public class Application
     {
         public DocumentSet Documents { get; } = new DocumentSet();
+
+        /// <summary>Opens a stand-in model file; the first document opened is the active one.</summary>
+        public Document OpenDocumentFile(string modelPathName)
+        {
+            Document document = ModelFile.Read(modelPathName);
+            Documents.Insert(document);
+            return document;
+        }
     }
 }
 
