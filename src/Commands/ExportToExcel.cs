@@ -437,11 +437,16 @@ namespace PrineZa.RevitUtilities.Commands
                 spaceCollector.OfCategory(BuiltInCategory.OST_MEPSpaces);
             }
 
+            // The first space that contains the point is returned, and null when none does.
             Space result = null;
             foreach (Element e in spaceCollector)
             {
-                result = e as Space;
-                if (result != null) break;
+                Space space = e as Space;
+                if (space != null && space.IsPointInSpace(point))
+                {
+                    result = space;
+                    break;
+                }
             }
 
             return result;

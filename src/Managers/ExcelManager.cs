@@ -42,6 +42,10 @@ namespace PrineZa.RevitUtilities.Managers
                     .Select(g => g.First().PhaseCreated)
                     .ToList();
 
+                //start at second row; first row is the header. The rows run on through every
+                //phase group, so each door gets its own row.
+                int currentrow = 2;
+
                 // Phases are visited in the order they first appear in the list. Doors with a null
                 // PhaseCreated form their own group and still match through ==.
                 foreach (string phase in PhaseList)
@@ -52,9 +56,6 @@ namespace PrineZa.RevitUtilities.Managers
                     // OrderBy is stable, so doors on the same level keep their original list
                     // order.
                     List<FENVIVIKDoor> ordered = unordered.OrderBy(c => c.Level).ToList();
-
-                    //start at second row; first row is the header
-                    int currentrow = 2;
 
                     //iterate through each door and write data to spreadsheet
                     foreach (FENVIVIKDoor doorObject in ordered)
@@ -86,12 +87,13 @@ namespace PrineZa.RevitUtilities.Managers
                 throw ex;
             }
 
-            //make excel visible no matter what
+            //make excel visible whenever it started
             finally
             {
                 // Excel is shown even when writing fails, so the user can see whatever was written
-                // before the error.
-                MyApp.Visible = true;
+                // before the error; where it never started, the initialisation error goes on.
+                if (MyApp != null)
+                    MyApp.Visible = true;
             }
 
 
@@ -264,10 +266,11 @@ namespace PrineZa.RevitUtilities.Managers
                 throw ex;
             }
 
-            //make excel visible no matter what
+            //make excel visible whenever it started
             finally
             {
-                MyApp.Visible = true;
+                if (MyApp != null)
+                    MyApp.Visible = true;
             }
 
 

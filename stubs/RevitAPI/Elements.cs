@@ -250,5 +250,8 @@ namespace Autodesk.Revit.DB.Architecture
 
 namespace Autodesk.Revit.DB.Mechanical
 {
-    public class Space : SpatialElement { }
+    public class Space : SpatialElement
+    {
+        public bool IsPointInSpace(XYZ point) => Box.Holds(point);
+    }
 }

@@ -41,6 +41,13 @@ namespace PrineZa.RevitUtilities.Tests
             Assert.Equal(before, new FilteredElementCollector(doc).Select(e => $"{e.Id} {e.Name}").ToArray());
         }
 
+        [Fact]
+        public void FenviVikListByPhaseGathersTheDoorsOfBothPhasesThenReportsThatExcelCannotStart()
+        {
+            Assert.Equal(Result.Failed, Run("PrineZa.RevitUtilities.Commands.FenviVikListByPhase", OpenSampleModel(), out string output));
+            Assert.StartsWith("Error: Exception Initializing Microsoft Excel", output);
+        }
+
         private static UIApplication OpenSampleModel()
         {
             Autodesk.Revit.ApplicationServices.Application app = new Autodesk.Revit.ApplicationServices.Application();
