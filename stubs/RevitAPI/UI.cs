@@ -101,13 +101,11 @@ namespace Autodesk.Revit.UI
     {
         public PushButtonData(string name, string text, string assemblyName, string className)
         {
-            Name = name;
             Text = text;
             AssemblyName = assemblyName;
             ClassName = className;
         }
 
-        public string Name { get; }
         public string Text { get; }
         public string AssemblyName { get; }
         public string ClassName { get; }
