@@ -36,7 +36,6 @@ namespace Autodesk.Revit.DB
 
         public override bool Equals(object obj) => obj is ElementId other && other.IntegerValue == IntegerValue;
         public override int GetHashCode() => IntegerValue;
-        public override string ToString() => IntegerValue.ToString();
         public static bool operator ==(ElementId a, ElementId b) => a is null ? b is null : a.Equals(b);
         public static bool operator !=(ElementId a, ElementId b) => !(a == b);
     }

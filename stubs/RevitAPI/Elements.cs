@@ -69,7 +69,7 @@ namespace Autodesk.Revit.DB
         public virtual BoundingBoxXYZ get_BoundingBox(View view) => null;
 
         public IList<ElementId> GetDependentElements(ElementFilter filter) =>
-            Document.Elements.Where(e => e is FamilyInstance fi && fi.Host == this && (filter == null || filter.PassesFilter(e)))
+            Document.Elements.Where(e => e is FamilyInstance fi && fi.Host == this && filter.PassesFilter(e))
                 .Select(e => e.Id).ToList();
 
         public ElementOnPhaseStatus GetPhaseStatus(ElementId phaseId)

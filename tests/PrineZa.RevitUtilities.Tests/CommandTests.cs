@@ -35,10 +35,10 @@ namespace PrineZa.RevitUtilities.Tests
         {
             UIApplication uiApp = OpenSampleModel();
             Document doc = uiApp.ActiveUIDocument.Document;
-            string[] before = new FilteredElementCollector(doc).Select(e => $"{e.Id} {e.Name}").ToArray();
+            string[] before = new FilteredElementCollector(doc).Select(e => $"{e.Id.IntegerValue} {e.Name}").ToArray();
 
             Assert.Equal(Result.Succeeded, Run("PrineZa.RevitUtilities.Command", uiApp, out _));
-            Assert.Equal(before, new FilteredElementCollector(doc).Select(e => $"{e.Id} {e.Name}").ToArray());
+            Assert.Equal(before, new FilteredElementCollector(doc).Select(e => $"{e.Id.IntegerValue} {e.Name}").ToArray());
         }
 
         [Fact]
