@@ -70,6 +70,13 @@ namespace RevitHost
             Console.WriteLine($"{args[1]}: {Run(() => ((IExternalCommand)Create(commandAssembly, args[1])).Execute(new ExternalCommandData(uiApp), ref message, new ElementSet()))}");
             if (message.Length > 0)
                 Console.WriteLine($"Message: {message}");
+            foreach (Document document in app.Documents)
+            {
+                if (document.OpenTransaction == null)
+                    continue;
+                document.OpenTransaction.RollBack();
+                Console.WriteLine($"Rolled back the command's open transaction on {Path.GetFileName(document.PathName)}.");
+            }
 
             // 4. The project browser's views of the active document.
             Console.WriteLine("Views:");

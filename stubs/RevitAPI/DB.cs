@@ -154,12 +154,20 @@ namespace Autodesk.Revit.DB
 
     public class Transaction : IDisposable
     {
+        private readonly Document _document;
         private bool _started;
+        private int _elementCount; // what the document held at Start
 
-        public Transaction(Document document) { }
-        public Transaction(Document document, string name) { }
+        public Transaction(Document document) { _document = document; }
+        public Transaction(Document document, string name) : this(document) { }
 
-        public void Start() => _started = true;
+        public void Start()
+        {
+            _started = true;
+            _elementCount = _document.Elements.Count;
+            _document.OpenTransaction = this;
+        }
+
         public void Start(string name) => Start();
 
         public void Commit()
@@ -167,6 +175,15 @@ namespace Autodesk.Revit.DB
             if (!_started)
                 throw new InvalidOperationException("The transaction has not been started.");
             _started = false;
+            _document.OpenTransaction = null;
+        }
+
+        // The host's part: what a command left uncommitted is discarded when it returns.
+        internal void RollBack()
+        {
+            _document.Elements.RemoveRange(_elementCount, _document.Elements.Count - _elementCount);
+            _started = false;
+            _document.OpenTransaction = null;
         }
 
         public void Dispose() { }

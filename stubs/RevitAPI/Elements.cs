@@ -11,6 +11,7 @@ namespace Autodesk.Revit.DB
     {
         internal readonly List<Element> Elements = new List<Element>();
         private readonly List<string> _parameterNames = new List<string>();
+        internal Transaction OpenTransaction;
 
         internal Document(string pathName) { PathName = pathName; }
 
