@@ -182,7 +182,6 @@ namespace Autodesk.Revit.DB
         internal void RollBack()
         {
             _document.Elements.RemoveRange(_elementCount, _document.Elements.Count - _elementCount);
-            _started = false;
             _document.OpenTransaction = null;
         }
 
