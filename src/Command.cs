@@ -29,9 +29,8 @@ namespace PrineZa.RevitUtilities
             Selection sel = uiDoc.Selection;
 
 
-            // INVALID matches no real category, so combined with the Wall class filter this
-            // collector yields nothing and the loop never prints.
-            var model_walls = new FilteredElementCollector(doc).WhereElementIsNotElementType().OfCategory(BuiltInCategory.INVALID).OfClass(typeof(Wall));
+            // The walls of the model, each name printed to the debug output.
+            var model_walls = new FilteredElementCollector(doc).WhereElementIsNotElementType().OfCategory(BuiltInCategory.OST_Walls).OfClass(typeof(Wall));
             foreach (Element element in model_walls)
             {
                 Debug.Print(element.Name);

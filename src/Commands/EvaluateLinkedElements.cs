@@ -200,7 +200,7 @@ namespace PrineZa.RevitUtilities.Commands
                                             // Office" gives "101 Office".
                                             var location = toRoom.Name.Replace(toRoom.Number, "").Trim();
                                             asset.ToRoom = toRoom.Number + " " + location;
-                                            asset.RoomNumber = toRoom.Name;
+                                            asset.RoomNumber = toRoom.Number;
                                             asset.XlsRoomNumber = toRoom.Number;
                                         }
                                     }
@@ -222,7 +222,7 @@ namespace PrineZa.RevitUtilities.Commands
                                             // left it blank, so the to-room takes priority.
                                             if (string.IsNullOrWhiteSpace(asset.RoomNumber))
                                             {
-                                                asset.RoomNumber = fromRoom.Name;
+                                                asset.RoomNumber = fromRoom.Number;
                                             }
 
                                         }
@@ -392,7 +392,7 @@ namespace PrineZa.RevitUtilities.Commands
                 {
                     if (lvlParam.HasValue)
                     {
-                        s = lvlParam.AsString();
+                        s = lvlParam.AsValueString();
                     }
                     else
                     {

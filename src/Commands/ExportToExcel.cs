@@ -250,7 +250,7 @@ namespace PrineZa.RevitUtilities.Commands
 
                                 if (param2 != null)
                                 {
-                                    instance.Floor = param2.AsString();
+                                    instance.Floor = param2.AsValueString();
                                 }
                                                                 
                             }

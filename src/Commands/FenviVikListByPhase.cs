@@ -73,10 +73,9 @@ namespace PrineZa.RevitUtilities.Commands
 
                        // Level
                        Level lev = lvels.Where(x => x.Id.Equals(fi.LevelId)).FirstOrDefault();
-                        // FirstOrDefault gives null when the door's LevelId matches no Level, and
-                        // reading Name then throws, which ends the whole command in the error
-                        // dialog.
-                        door.Level = lev.Name;
+                        // FirstOrDefault gives null when the door's LevelId matches no Level; the
+                        // door is then listed with no level.
+                        door.Level = lev?.Name;
 
                         // Instance Mark
                         Parameter paramMark = fi.GetParameters("Mark").FirstOrDefault();
@@ -107,9 +106,8 @@ namespace PrineZa.RevitUtilities.Commands
                                 if (ph.Id.Equals(fi.DemolishedPhaseId))
                                     door.PhaseDemolished = ph.Name;
 
-                                // Rooms are read for the created phase and every later one,
-                                // including phases after demolition, where the room calls may
-                                // throw or return null.
+                                // Rooms are read for the created phase and every later one up to
+                                // the phase the door is demolished in.
                                 if (demolishedPhase is not null)
                                 {
                                     // A failing room lookup for one phase is swallowed so the
@@ -142,6 +140,10 @@ namespace PrineZa.RevitUtilities.Commands
                                     catch { }
 
                                 }
+
+                                // The door is gone in the phases after its demolition.
+                                if (door.PhaseDemolished is not null)
+                                    break;
                             }
 
                             doors.Add(door);
@@ -155,8 +157,7 @@ namespace PrineZa.RevitUtilities.Commands
             }
             catch (Exception ex)
             {
-                // Any failure, including a null level, aborts the whole export and shows only the
-                // exception message.
+                // Any failure aborts the whole export and shows only the exception message.
                 TaskDialog.Show("Error", ex.Message);
                 return Result.Failed;
             }

@@ -38,8 +38,8 @@ namespace PrineZa.RevitUtilities.Commands
 
 
                 // The schedule can only be created inside an open transaction; without Commit it
-                // is rolled back.
-                Transaction trans = new Transaction(currentDoc, "Create schedule");
+                // is rolled back when the transaction is disposed.
+                using Transaction trans = new Transaction(currentDoc, "Create schedule");
                 // start the transaction
                 trans.Start();
                 // create the new schedule
@@ -47,7 +47,7 @@ namespace PrineZa.RevitUtilities.Commands
                 schedule = ViewSchedule.CreateSchedule(currentDoc, new ElementId(BuiltInCategory.OST_Doors));
 
                 // If a view already has this name, setting Name throws; the transaction is then
-                // never committed or disposed, and the error dialog is shown.
+                // rolled back, and the error dialog is shown.
                 schedule.Name = "FENVIVIK Doors";
 
                 // Get list of filterable fields

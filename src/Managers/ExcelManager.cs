@@ -239,16 +239,16 @@ namespace PrineZa.RevitUtilities.Managers
                         MySheet.Cells[currentrow, 10] = "";
                         MySheet.Cells[currentrow, 11] = "";
                     }
-                    // Columns 16 to 19, 21 and 22 have headers but get no data. The OmniCode is
-                    // written to column 20.
+                    // Columns 14, 15 and 18 to 21 have headers but get no data. The OmniCode is
+                    // written to column 22, under the spec section.
                     MySheet.Cells[currentrow, 12] = curAsset.PhaseCreated;
                     MySheet.Cells[currentrow, 13] = curAsset.PhaseDemolished;
                     // Manufacturer
-                    MySheet.Cells[currentrow, 14] = curAsset.Manufacturer;
+                    MySheet.Cells[currentrow, 16] = curAsset.Manufacturer;
                     // Model
-                    MySheet.Cells[currentrow, 15] = curAsset.Model;
+                    MySheet.Cells[currentrow, 17] = curAsset.Model;
                     // Omniclass
-                    MySheet.Cells[currentrow, 20] = curAsset.OmniCode;
+                    MySheet.Cells[currentrow, 22] = curAsset.OmniCode;
                     //go to next row
                     currentrow = currentrow + 1;
                 }

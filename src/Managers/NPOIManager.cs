@@ -186,6 +186,7 @@ namespace PrineZa.RevitUtilities.Managers
             // it as a program.
             pi.UseShellExecute = true;
             Process p1 = Process.Start(pi);
+            p1?.Dispose();
         }
     }
 }

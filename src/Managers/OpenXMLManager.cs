@@ -213,8 +213,13 @@ namespace PrineZa.RevitUtilities.Managers
                             CellValue = new CellValue(asset.Model),
                             DataType = CellValues.String
                         });
-                        // These three blanks line up with the serial number and the two warranty
-                        // date columns, which are left for people to fill in.
+                        // These four blanks line up with the serial number, the warranty guarantor
+                        // and the two warranty date columns, which are left for people to fill in.
+                        wsp.Worksheet.First().Last().AppendChild(new Cell()
+                        {
+                            CellValue = new CellValue(""),
+                            DataType = CellValues.String
+                        });
                         wsp.Worksheet.First().Last().AppendChild(new Cell()
                         {
                             CellValue = new CellValue(""),
@@ -255,17 +260,16 @@ namespace PrineZa.RevitUtilities.Managers
                     });
 
                     document.WorkbookPart.Workbook.Save();
-                    // The document is still open inside the using block when the shell is asked to
-                    // open the file, so the package has not been closed yet when the viewer
-                    // starts.
-                    Thread.Sleep(200);
-                    ProcessStartInfo info = new ProcessStartInfo();
-                    info.FileName = sPath;
-                    info.UseShellExecute = true;
-                    // UseShellExecute lets the shell open the .xlsx path with whatever program is
-                    // registered for that file type.
-                    Process p = Process.Start(info);
                 }
+                // Runs after the using block, so the package is closed before the viewer starts.
+                Thread.Sleep(200);
+                ProcessStartInfo info = new ProcessStartInfo();
+                info.FileName = sPath;
+                info.UseShellExecute = true;
+                // UseShellExecute lets the shell open the .xlsx path with whatever program is
+                // registered for that file type.
+                Process p = Process.Start(info);
+                p?.Dispose();
             }
             catch (Exception ex)
             {

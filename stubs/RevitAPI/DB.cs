@@ -12,6 +12,7 @@ namespace Autodesk.Revit.DB
         OST_Doors = -2001000,
         OST_Rooms = -2001001,
         OST_MEPSpaces = -2001002,
+        OST_Walls = -2000011,
     }
 
     public enum BuiltInParameter
@@ -119,6 +120,8 @@ namespace Autodesk.Revit.DB
         public ElementId Id => Element.Document.ParameterId(Definition.Name);
         public bool HasValue => _value != null;
         public string AsString() => _value as string;
+        // An element id shows as the name of the element it names, as Revit shows a level.
+        public string AsValueString() => _value is ElementId id ? Element.Document.GetElement(id)?.Name : _value?.ToString();
         public double AsDouble() => _value is double d ? d : 0;
         public bool Set(string value) { _value = value; return true; }
         public bool Set(double value) { _value = value; return true; }
@@ -178,13 +181,20 @@ namespace Autodesk.Revit.DB
             _document.OpenTransaction = null;
         }
 
-        // The host's part: what a command left uncommitted is discarded when it returns.
+        // Discards what was added since Start: on Dispose, or by the host when a command returns
+        // with the transaction still open.
         internal void RollBack()
         {
+            _started = false;
             _document.Elements.RemoveRange(_elementCount, _document.Elements.Count - _elementCount);
             _document.OpenTransaction = null;
         }
 
-        public void Dispose() { }
+        // As in Revit, disposing a transaction that is still open rolls it back.
+        public void Dispose()
+        {
+            if (_started)
+                RollBack();
+        }
     }
 }

@@ -54,7 +54,7 @@ namespace Autodesk.Revit.DB
                             Symbol = symbol,
                             TypeId = symbol.Id,
                             Category = symbol.Category,
-                            LevelId = Find<Level>(doc, Text(x, "Level")).Id,
+                            LevelId = x.Attribute("Level") == null ? ElementId.InvalidElementId : Find<Level>(doc, Text(x, "Level")).Id,
                             Location = new LocationPoint(Point(Text(x, "Point"))),
                             FacingOrientation = Point(Text(x, "Facing")),
                             CreatedPhaseId = Find<Phase>(doc, Text(x, "PhaseCreated")).Id,
@@ -62,6 +62,7 @@ namespace Autodesk.Revit.DB
                         if (x.Attribute("PhaseDemolished") != null)
                             fi.DemolishedPhaseId = Find<Phase>(doc, Text(x, "PhaseDemolished")).Id;
                         fi.ParameterList.Add(new Parameter(fi, "Phase Created", Text(x, "PhaseCreated")));
+                        fi.ParameterList.Add(new Parameter(fi, "Level", fi.LevelId));
                         AddParameters(fi, x);
                         break;
                     default:

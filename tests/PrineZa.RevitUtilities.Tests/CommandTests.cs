@@ -1,8 +1,12 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Xml.Linq;
 using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Mechanical;
 using Autodesk.Revit.UI;
+using PrineZa.RevitUtilities.Commands;
 using PrineZa.RevitUtilities.Managers;
 using Xunit;
 
@@ -17,7 +21,7 @@ namespace PrineZa.RevitUtilities.Tests
         [Fact]
         public void FenvivikSchedulerAddsTheDoorScheduleAndFailsOnTheDuplicateName()
         {
-            UIApplication uiApp = OpenSampleModel();
+            UIApplication uiApp = OpenModel();
 
             Assert.Equal(Result.Succeeded, Run("PrineZa.RevitUtilities.Commands.FenvivikScheduler", uiApp, out _));
             ViewSchedule schedule = new FilteredElementCollector(uiApp.ActiveUIDocument.Document)
@@ -33,7 +37,7 @@ namespace PrineZa.RevitUtilities.Tests
         [Fact]
         public void CommandSucceedsAndLeavesTheModelAsItWas()
         {
-            UIApplication uiApp = OpenSampleModel();
+            UIApplication uiApp = OpenModel();
             Document doc = uiApp.ActiveUIDocument.Document;
             string[] before = new FilteredElementCollector(doc).Select(e => $"{e.Id.IntegerValue} {e.Name}").ToArray();
 
@@ -44,14 +48,34 @@ namespace PrineZa.RevitUtilities.Tests
         [Fact]
         public void FenviVikListByPhaseGathersTheDoorsOfBothPhasesThenReportsThatExcelCannotStart()
         {
-            Assert.Equal(Result.Failed, Run("PrineZa.RevitUtilities.Commands.FenviVikListByPhase", OpenSampleModel(), out string output));
+            Assert.Equal(Result.Failed, Run("PrineZa.RevitUtilities.Commands.FenviVikListByPhase", OpenModel(), out string output));
             Assert.StartsWith("Error: Exception Initializing Microsoft Excel", output);
+
+            // A door on no level is listed too.
+            XDocument model = XDocument.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SampleModel.xml"));
+            model.Root.Element("FamilyInstance").Attribute("Level").Remove();
+            string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".xml");
+            model.Save(path);
+            Assert.Equal(Result.Failed, Run("PrineZa.RevitUtilities.Commands.FenviVikListByPhase", OpenModel(path), out output));
+            Assert.StartsWith("Error: Exception Initializing Microsoft Excel", output);
+            File.Delete(path);
         }
 
-        private static UIApplication OpenSampleModel()
+        [Fact]
+        public void ExportToExcelTakesTheSpaceThatHoldsTheInstancesPoint()
+        {
+            Document doc = OpenModel().ActiveUIDocument.Document;
+            ExportToExcel command = new ExportToExcel();
+            MethodInfo getSpace = typeof(ExportToExcel).GetMethod("GetSpaceInGroup", BindingFlags.NonPublic | BindingFlags.Instance);
+
+            Assert.Equal("S201", ((Space)getSpace.Invoke(command, new object[] { doc, new XYZ(10, 10, 13) })).Number);
+            Assert.Null(getSpace.Invoke(command, new object[] { doc, new XYZ(10, 10, 1) }));
+        }
+
+        private static UIApplication OpenModel(string path = "SampleModel.xml")
         {
             Autodesk.Revit.ApplicationServices.Application app = new Autodesk.Revit.ApplicationServices.Application();
-            app.OpenDocumentFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SampleModel.xml"));
+            app.OpenDocumentFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, path));
             return new UIApplication(app);
         }
 

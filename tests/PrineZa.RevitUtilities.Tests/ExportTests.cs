@@ -1,6 +1,10 @@
+using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
+using System.Linq;
+using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Spreadsheet;
 using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;
 using PrineZa.RevitUtilities.Managers;
@@ -35,6 +39,29 @@ namespace PrineZa.RevitUtilities.Tests
                 Assert.Equal(new[] { "B7", "", "", "" }, Cells(sheet, 3));
                 Assert.Equal("Doors / D1", sheet.GetRow(2).GetCell(4).StringCellValue);
                 Assert.Equal(3, sheet.LastRowNum);
+            }
+            File.Delete(path);
+        }
+
+        [Fact]
+        public void OpenXMLManagerWritesEachValueUnderItsHeader()
+        {
+            string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".xlsx");
+            List<FenvivikAsset> assets = new List<FenvivikAsset>
+            {
+                new FenvivikAsset { RevitUniqueId = "u1", Document = "m.rvt", Floor = "Level 1", XlsRoomNumber = "101", Manufacturer = "Acme", Model = "SF-36", OmniCode = "23.30.10.00" },
+            };
+
+            try { OpenXMLManager.Export(path, assets, "B7"); }
+            catch (Win32Exception) { }
+
+            using (SpreadsheetDocument document = SpreadsheetDocument.Open(path, false))
+            {
+                Row[] rows = document.WorkbookPart.WorksheetParts.First().Worksheet.Descendants<Row>().ToArray();
+                string[] header = rows[0].Elements<Cell>().Select(c => c.CellValue.Text).ToArray();
+                string[] values = rows[1].Elements<Cell>().Select(c => c.CellValue.Text).ToArray();
+                Assert.Equal(header.Length, values.Length);
+                Assert.Equal("23.30.10.00", values[Array.IndexOf(header, "Spec Section # (Matching Spec Section # of Submittal)")]);
             }
             File.Delete(path);
         }
