@@ -26,14 +26,14 @@ namespace PrineZa.RevitUtilities
                 if (!File.Exists(xmlpath))
                     throw new Exception("FENVIVIKRevitSettings.xml file not found.");
 
-                XmlDocument xaml = new XmlDocument();
+                XmlDocument xmlDocument = new XmlDocument();
                 // A null resolver stops the loader from fetching external DTDs or entities named
                 // in the file.
-                xaml.XmlResolver = null;
-                xaml.Load(xmlpath);
+                xmlDocument.XmlResolver = null;
+                xmlDocument.Load(xmlpath);
                 // The XML text is loaded into a DOM first and then deserialized from the string,
                 // so malformed XML fails at Load before deserialization.
-                string xmlstring = xaml.InnerXml;
+                string xmlstring = xmlDocument.InnerXml;
 
                 var deserializer = new XmlSerializer(typeof(FENVIVIKRevitSettings));
                 using (TextReader tr = new StringReader(xmlstring))

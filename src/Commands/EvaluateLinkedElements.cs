@@ -449,7 +449,7 @@ namespace PrineZa.RevitUtilities.Commands
         /// Returns the name of the first subcomponent level found in levelsCollection, or an empty
         /// string if none match or there are no subcomponents.
         /// </summary>
-        private string Traverse2(FamilyInstance fi, List<Level> levelsCollection, Document doc)
+        private string TraverseSubComponentsForLevel(FamilyInstance fi, List<Level> levelsCollection, Document doc)
         {
             string s = "";
             foreach (ElementId id in fi.GetSubComponentIds())

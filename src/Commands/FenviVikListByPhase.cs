@@ -49,7 +49,7 @@ namespace PrineZa.RevitUtilities.Commands
                 var lvCollector = new FilteredElementCollector(_docMan.Document);
                 // Levels are sorted by elevation; the lookup below only needs matching by id, so
                 // the order does not affect the result.
-                List<Level> lvels = lvCollector.OfClass(typeof(Level)).OfType<Level>().OrderBy(lev => lev.Elevation).ToList();
+                List<Level> levels = lvCollector.OfClass(typeof(Level)).OfType<Level>().OrderBy(lev => lev.Elevation).ToList();
 
                 List<FENVIVIKDoor> doors = new();
 
@@ -72,7 +72,7 @@ namespace PrineZa.RevitUtilities.Commands
                         ElementType etyp = _docMan.Document.GetElement(elem.GetTypeId()) as ElementType;
 
                        // Level
-                       Level lev = lvels.Where(x => x.Id.Equals(fi.LevelId)).FirstOrDefault();
+                       Level lev = levels.Where(x => x.Id.Equals(fi.LevelId)).FirstOrDefault();
                         // FirstOrDefault gives null when the door's LevelId matches no Level; the
                         // door is then listed with no level.
                         door.Level = lev?.Name;
@@ -89,7 +89,7 @@ namespace PrineZa.RevitUtilities.Commands
                         {
                             // Get phase created
                             ElementId phaseCreatedID = fi.CreatedPhaseId;
-                            Phase demolishedPhase = null;
+                            Phase createdPhase = null;
 
                             // Phases are walked in project order, so the created phase is found
                             // before any later phase is checked for rooms.
@@ -98,9 +98,9 @@ namespace PrineZa.RevitUtilities.Commands
                                 if (ph.Id.Equals(phaseCreatedID))
                                 {
                                     door.PhaseCreated = ph.Name;
-                                    // Despite its name, this holds the created phase; once it is
-                                    // set, every phase from creation onward is queried for rooms.
-                                    demolishedPhase = ph;
+                                    // Once it is set, every phase from creation onward is queried
+                                    // for rooms.
+                                    createdPhase = ph;
                                 }
 
                                 if (ph.Id.Equals(fi.DemolishedPhaseId))
@@ -108,7 +108,7 @@ namespace PrineZa.RevitUtilities.Commands
 
                                 // Rooms are read for the created phase and every later one up to
                                 // the phase the door is demolished in.
-                                if (demolishedPhase is not null)
+                                if (createdPhase is not null)
                                 {
                                     // A failing room lookup for one phase is swallowed so the
                                     // remaining phases and doors still get processed.
@@ -174,12 +174,12 @@ namespace PrineZa.RevitUtilities.Commands
             // Check to see if there is an associated parameter to an element type
             try
             {
-                Parameter pFly = elemType.LookupParameter(sParameter);
+                Parameter param = elemType.LookupParameter(sParameter);
 
-                if (pFly != null)
+                if (param != null)
                 {
-                    if (pFly.HasValue == true)
-                        retValue = pFly.AsString();
+                    if (param.HasValue == true)
+                        retValue = param.AsString();
                     else
                         retValue = "";
                 }

@@ -76,13 +76,13 @@ namespace PrineZa.RevitUtilities.Managers
                     row.CreateCell(5).SetCellValue(sTypeAndName);
                     row.CreateCell(6).SetCellValue(sBuildingNumber);
                     row.CreateCell(7).SetCellValue(a.Floor);
-                    string sFabRoom = "";
+                    string sRoomNumber = "";
                     // Only a "Space" type, matched in any case, takes SpaceNumber. Any other
                     // non-blank type takes RoomNumber. A blank type, or a blank number, leaves the
                     // cell empty.
                     if (string.IsNullOrWhiteSpace(a.RSType))
                     {
-                        sFabRoom = "";
+                        sRoomNumber = "";
                     }
                     else
                     {
@@ -90,18 +90,18 @@ namespace PrineZa.RevitUtilities.Managers
                         {
                             if (!string.IsNullOrWhiteSpace(a.SpaceNumber))
                             {
-                                sFabRoom = a.SpaceNumber;
+                                sRoomNumber = a.SpaceNumber;
                             }
                         }
                         else
                         {
                             if (!string.IsNullOrWhiteSpace(a.RoomNumber))
                             {
-                                sFabRoom = a.RoomNumber;
+                                sRoomNumber = a.RoomNumber;
                             }
                         }
                     }
-                    row.CreateCell(8).SetCellValue(sFabRoom);
+                    row.CreateCell(8).SetCellValue(sRoomNumber);
 
                     //For Room, use FromRoom and ToRoom as-is.
                     //For Space, use SpaceName in FromRoom and SpaceNumber in ToRoom
