@@ -17,7 +17,7 @@ namespace PrineZa.RevitUtilities
             FENVIVIKRevitSettings settings = null;
             try
             {
-                var currentpath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location.ToString());
+                var currentpath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
                 var xmlpath = Path.Combine(currentpath, "FENVIVIKRevitSettings.xml");
 
 

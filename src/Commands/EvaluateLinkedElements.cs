@@ -81,11 +81,9 @@ namespace PrineZa.RevitUtilities.Commands
                     foreach (Element element in elementsLink)
                     {
                         if (element is null) continue;
-                        if (element is FamilyInstance instance)
+                        if (element is FamilyInstance fi)
                         {
-                            FamilyInstance fi = element as FamilyInstance;
                             Debug.WriteLine($"Cat {fi.Category.Name}  Family:{fi.Symbol.FamilyName} Type:{fi.Name}");
-                            string cat = fi.Category.Name;
                             Phase phCreated = null;
                             Phase phDemo = null;
                             var asset = new FenvivikAsset()
@@ -105,31 +103,27 @@ namespace PrineZa.RevitUtilities.Commands
                             // created phase, so these assets get no location at all.
                             if (fi.HasPhases())
                             {
-                                // An id of -1 means no phase is set. The matching Phase is kept
-                                // because the room and space lookups below ask by phase.
-                                if (fi.CreatedPhaseId.IntegerValue != -1)
+                                // An invalid id means no phase is set. The matching Phase is
+                                // kept because the room and space lookups below ask by phase.
+                                if (fi.CreatedPhaseId != ElementId.InvalidElementId)
                                 {
-                                    Phase phCreate = null;
                                     foreach (Phase p in phases)
                                     {
                                         if (p.Id == fi.CreatedPhaseId)
                                         {
-                                            phCreate = p;
-                                            asset.PhaseCreated = phCreate.Name ?? "";
+                                            asset.PhaseCreated = p.Name ?? "";
                                             phCreated = p;
                                             break;
                                         }
                                     }
                                 }
-                                if (fi.DemolishedPhaseId.IntegerValue != -1)
+                                if (fi.DemolishedPhaseId != ElementId.InvalidElementId)
                                 {
-                                    Phase demo = null;
                                     foreach (Phase p in phases)
                                     {
                                         if (p.Id == fi.DemolishedPhaseId)
                                         {
-                                            demo = p;
-                                            asset.PhaseDemolished = demo.Name ?? "";
+                                            asset.PhaseDemolished = p.Name ?? "";
                                             phDemo = p;
                                             break;
                                         }
@@ -145,14 +139,9 @@ namespace PrineZa.RevitUtilities.Commands
 
 
 
-                            Family fam = fi.Symbol.Family;
-
-                            // This fetches the same instance again by its own id; its type id
-                            // gives the ElementType that holds the type-level parameters read
-                            // below.
-                            Element famElement = doc.GetElement(fi.Id);
-
-                            ElementType elemType = doc.GetElement(famElement.GetTypeId()) as ElementType;
+                            // The instance's type id gives the ElementType that holds the
+                            // type-level parameters read below.
+                            ElementType elemType = doc.GetElement(fi.GetTypeId()) as ElementType;
 
                             // Each lookup returns an empty string when the type lacks the
                             // parameter, has no value, or the read throws, so none of these fields
@@ -319,8 +308,6 @@ namespace PrineZa.RevitUtilities.Commands
                         {
                             string num = "";
                             if (!string.IsNullOrWhiteSpace(asset.RoomNumber)) num = asset.RoomNumber;
-                            string loc = "";
-                            if (!string.IsNullOrWhiteSpace(asset.RoomName)) loc = asset.RoomName;
                             asset.XlsRoomNumber = num ?? "";
                         }
                         else if (asset.RSType.Equals("Space"))
@@ -350,10 +337,6 @@ namespace PrineZa.RevitUtilities.Commands
 
 
 
-                // One asset per distinct created phase.
-                var groupPhases = linkedElements.GroupBy(x => x.PhaseCreated)
-                                    .Select(g => g.First()).ToList();
-
                 FenvivikAssetBOM options = new FenvivikAssetBOM()
                 {
 
@@ -362,7 +345,7 @@ namespace PrineZa.RevitUtilities.Commands
                 var dlg = new FenviVikExportDlg(options);
                 // The command reports success whatever the dialog returns. The dialog receives the
                 // gathered list and is responsible for the export.
-                bool? dlgResult = dlg.ShowDialog();
+                dlg.ShowDialog();
 
                 return Result.Succeeded;
 
@@ -514,9 +497,8 @@ namespace PrineZa.RevitUtilities.Commands
             }
             else
             {
-                if (element is FamilyInstance instance)
+                if (element is FamilyInstance fi)
                 {
-                    FamilyInstance fi = element as FamilyInstance;
                     try
                     {
                         level = GetLevelInternal(fi.Room);

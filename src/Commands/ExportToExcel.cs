@@ -74,7 +74,7 @@ namespace PrineZa.RevitUtilities.Commands
                 var filteredElementsPhases = new FilteredElementCollector(_docMan.Document).OfClass(typeof(PhaseFilter));
 
                 var phaseFilters = filteredElementsPhases.Cast<PhaseFilter>().ToList();
-                PhaseFilter showAllFilter = phaseFilters.Find(p => p.Name.ToUpper() == "SHOW ALL".ToUpper());
+                PhaseFilter showAllFilter = phaseFilters.Find(p => p.Name.ToUpper() == "SHOW ALL");
 
                 Phase currentPhase = null;
                 foreach (Phase p in pa)
@@ -100,7 +100,7 @@ namespace PrineZa.RevitUtilities.Commands
                     roomCollector = null;
                     foreach (Element element in lst)
                     {
-                        if (element != null && element is FamilyInstance)
+                        if (element is FamilyInstance fi)
                         {
                             Parameter param = element.get_Parameter(BuiltInParameter.PHASE_CREATED);
                             string sPhaseName = "";
@@ -121,9 +121,6 @@ namespace PrineZa.RevitUtilities.Commands
                                 continue;
                             }
                             
-                            FamilyInstance fi = element as FamilyInstance;
-                            string sCategory = fi.Category.Name;
-
                             // The Mark, room, space and floor fields start empty and are filled in
                             // by the steps below, where later steps can overwrite earlier ones.
                             FenvivikAsset instance = new FenvivikAsset
@@ -139,9 +136,7 @@ namespace PrineZa.RevitUtilities.Commands
                                 Document = Path.GetFileName(doc.PathName)
                             };
 
-                            Family family = fi.Symbol.Family;
-                            Element element2 = doc.GetElement(fi.Id);
-                            ElementType elementType = doc.GetElement(element2.GetTypeId()) as ElementType;
+                            ElementType elementType = doc.GetElement(fi.GetTypeId()) as ElementType;
                             // These are type-level values. A missing, valueless or failing
                             // parameter gives an empty string and is not an error.
                             instance.OmniCode = GetStringParameter(elementType, "OmniClass Number");
@@ -160,7 +155,6 @@ namespace PrineZa.RevitUtilities.Commands
                             }
 
                             LocationPoint location = fi.Location as LocationPoint;
-                            bool bRoomSpace = false;
                             // Only point-based instances get a room lookup by position. Line-based
                             // ones rely on the phase lookups further down.
                             if (location != null)
@@ -173,7 +167,6 @@ namespace PrineZa.RevitUtilities.Commands
                                     instance.RoomName = objRoom.Name;
                                     instance.RoomNumber = objRoom.Number;
                                     instance.RSType = "Room";
-                                    bRoomSpace = true;
                                 }
 
                                 // This runs after the room lookup, so when both are found, RSType
@@ -282,7 +275,7 @@ namespace PrineZa.RevitUtilities.Commands
 
                 // The dialog result does not affect the outcome; the command reports success once
                 // the dialog closes.
-                bool? result = dlg.ShowDialog();
+                dlg.ShowDialog();
 
                 return Result.Succeeded;
             }

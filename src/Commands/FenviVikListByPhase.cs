@@ -57,19 +57,14 @@ namespace PrineZa.RevitUtilities.Commands
                 foreach (Element elem in FamInstFENVIVIK)
                 {
 
-                    if (elem is not null && elem is FamilyInstance)
+                    if (elem is FamilyInstance fi)
                     {
-                        FamilyInstance fi = elem as FamilyInstance;
-
 
                         FENVIVIKDoor door = new()
                         {
                             Family = fi.Symbol.FamilyName,
                             FamilyInstance = fi.Name,
                         };
-
-                        // element type of object
-                        ElementType etyp = _docMan.Document.GetElement(elem.GetTypeId()) as ElementType;
 
                        // Level
                        Level lev = levels.Where(x => x.Id.Equals(fi.LevelId)).FirstOrDefault();

@@ -43,8 +43,7 @@ namespace PrineZa.RevitUtilities.Commands
                 // start the transaction
                 trans.Start();
                 // create the new schedule
-                ViewSchedule schedule = null;
-                schedule = ViewSchedule.CreateSchedule(currentDoc, new ElementId(BuiltInCategory.OST_Doors));
+                ViewSchedule schedule = ViewSchedule.CreateSchedule(currentDoc, new ElementId(BuiltInCategory.OST_Doors));
 
                 // If a view already has this name, setting Name throws; the transaction is then
                 // rolled back, and the error dialog is shown.

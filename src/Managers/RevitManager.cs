@@ -383,7 +383,7 @@ namespace PrineZa.RevitUtilities.Managers
 
         private static List<Parameter> GetParameterList(Autodesk.Revit.DB.Element elem)
         {
-            List<Parameter> lst = elem.Parameters.Cast<Parameter>().Select(p => p).ToList();
+            List<Parameter> lst = elem.Parameters.Cast<Parameter>().ToList();
             return lst;
         }
 
