@@ -280,7 +280,7 @@ namespace PrineZa.RevitUtilities.Managers
             }
             catch
             {
-                return lstFi = new List<FamilyInstance>();
+                return new List<FamilyInstance>();
             }
         }
         // Does not seem to be need for any revit DB or api purposes, but spaces that are not placed still show in the 
